@@ -79,7 +79,7 @@ namespace VimeoViewer.Example
                     return;
             }
             if (act == null) return;
-            Wait(d => d.BeginInvoke(act));
+            App.RootFrame.Dispatcher.BeginInvoke(act);
             Wait(d => d.RunUntilIdle());
             if (!Closed) PrintScreen();
         }
@@ -131,23 +131,26 @@ namespace VimeoViewer.Example
                 foreach (var child in Visible(VisualTreeHelper.GetChild(o, i))) yield return child;
         }
 
-        /// <summary>Prints the visible texts and buttons, the text box's contents and each list's items, one a line.</summary>
-        public void PrintScreen()
+        /// <summary>Prints the screen: the visible texts and buttons, the text box's contents and each list's items, one a line.</summary>
+        public void PrintScreen() => Console.Write("[screen]\n" + Screen());
+
+        public string Screen()
         {
-            Console.WriteLine("[screen]");
-            Print((DependencyObject)App.RootFrame.Content);
+            var lines = new List<string>();
+            Read((DependencyObject)App.RootFrame.Content, lines);
+            return string.Concat(lines.Select(l => l + "\n"));
         }
 
-        private static void Print(DependencyObject o)
+        private static void Read(DependencyObject o, List<string> lines)
         {
             if (o is UIElement { Visibility: Visibility.Collapsed }) return;
             if (o is ListBoxItem item)
             {
-                Console.WriteLine("  - " + (item.Content as string ?? string.Join(" | ", Visible(item).Select(Text).Where(t => t != null))));
+                lines.Add("  - " + (item.Content as string ?? string.Join(" | ", Visible(item).Select(Text).Where(t => t != null))));
                 return;
             }
-            if (Text(o) is string text) Console.WriteLine(text);
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(o); i++) Print(VisualTreeHelper.GetChild(o, i));
+            if (Text(o) is string text) lines.Add(text);
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(o); i++) Read(VisualTreeHelper.GetChild(o, i), lines);
         }
 
         private static string Text(DependencyObject o) => o switch

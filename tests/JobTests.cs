@@ -23,6 +23,7 @@ namespace VimeoViewer.Tests
     {
         private readonly StringWriter output = new StringWriter();
         private Phone phone;
+        private int mark;
 
         static JobTests()
         {
@@ -46,7 +47,7 @@ namespace VimeoViewer.Tests
 
         private string Out => output.ToString();
 
-        private string Screen => Out.Split("[screen]").Last();
+        private string Screen => phone.Screen();
 
         private string[] Listed => Screen.Split('\n').Where(l => l.StartsWith("  - ")).Select(l => l.Trim()).ToArray();
 
@@ -55,17 +56,19 @@ namespace VimeoViewer.Tests
         {
             LicenseInformation.Trial = !paid;
             Console.SetIn(new StringReader(string.Join("\n", answers)));
+            mark = Out.Length;
             phone = new Phone(query);
         }
 
         private void Do(params string[] actions)
         {
+            mark = Out.Length;
             foreach (var action in actions) phone.Do(action);
         }
 
         private void LookUp(string text) => Do("type EnteredUrl " + text, "key EnteredUrl Enter");
 
-        private void Expect(string text) => Assert.True(phone.RunUntil(() => Out.Contains(text)), "missing: " + text + "\n" + Out);
+        private void Expect(string text) => Assert.True(phone.RunUntil(() => Out.Substring(mark).Contains(text) || Screen.Contains(text)), "missing: " + text + "\n" + Out);
 
         private int Count(string text) => Out.Split(text).Length - 1;
 
