@@ -177,7 +177,7 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Enter, Space, Back }
+    public enum Key { None, Enter }
 
     public class KeyEventArgs : RoutedEventArgs
     {
