@@ -3,6 +3,7 @@
 // content and property elements, DataTemplate and {Binding Path} read from the item).
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -22,6 +23,9 @@ namespace System.Windows.Markup
     {
         internal static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
+        /// <summary>The elements a view may hold, by their XAML name.</summary>
+        private static readonly Dictionary<string, Type> Types = typeof(XamlLoader).Assembly.GetExportedTypes().ToDictionary(t => t.Name);
+
         internal static XElement Read(Assembly assembly, string path)
         {
             using (var stream = assembly.GetManifestResourceStream(path.TrimStart('/')))
@@ -35,7 +39,7 @@ namespace System.Windows.Markup
 
         internal static object Create(XElement xaml, object owner)
         {
-            var type = typeof(XamlLoader).Assembly.GetExportedTypes().Single(t => t.Name == xaml.Name.LocalName);
+            var type = Types[xaml.Name.LocalName];
             if (type == typeof(DataTemplate)) return new DataTemplate(xaml.Elements().Single(), owner);
             var element = Activator.CreateInstance(type);
             Fill(element, xaml, owner);
@@ -73,8 +77,7 @@ namespace System.Windows.Markup
                 foreach (var value in child.Elements().Select(v => Create(v, owner)))
                 {
                     if (type.GetProperty(name[1]) == null)
-                        typeof(XamlLoader).Assembly.GetExportedTypes().Single(t => t.Name == name[0])
-                            .GetMethod("Set" + name[1]).Invoke(null, new[] { element, value });
+                        Types[name[0]].GetMethod("Set" + name[1]).Invoke(null, new[] { element, value });
                     else
                         Add(element, name[1], value);
                 }
