@@ -34,10 +34,16 @@ namespace VimeoViewer.Tests
 
         public JobTests()
         {
+            ClearIsolatedStore();
+            Console.SetOut(output);
+        }
+
+        /// <summary>Empties the app's isolated store and its settings, as on a phone where the app is new.</summary>
+        internal static void ClearIsolatedStore()
+        {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 foreach (var file in store.GetFileNames()) store.DeleteFile(file);
             IsolatedStorageSettings.ApplicationSettings.Clear();
-            Console.SetOut(output);
         }
 
         public void Dispose()

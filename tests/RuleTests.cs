@@ -1,5 +1,4 @@
 using System;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using VimeoViewer.Model;
 using Xunit;
@@ -11,8 +10,7 @@ namespace VimeoViewer.Tests
     {
         public RuleTests()
         {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-                foreach (var file in store.GetFileNames()) store.DeleteFile(file);
+            JobTests.ClearIsolatedStore();
         }
 
         [Fact]
