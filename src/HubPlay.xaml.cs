@@ -44,11 +44,11 @@ namespace VimeoViewer
                 NavigationService.GoBack();
             });
             };
-            t.Error += message =>
+            t.Error += message => Dispatcher.BeginInvoke(() =>
             {
                 MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK);
                 NavigationService.GoBack();
-            };
+            });
             t.StartDownloading();
         }
     }

@@ -148,8 +148,9 @@ namespace VimeoViewer
                                                                 Service.VimeoService.PlayVideo(progress, video, true);
                                                             });
                              };
-            t.Error += message => MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK);
+            t.Error += message => Dispatcher.BeginInvoke(() => MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK));
 			t.StartDownloading();
+			list.SelectedIndex = -1;
 		}
 
         private void RecentUrls_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -162,6 +163,7 @@ namespace VimeoViewer
             EnteredUrl.Text = url;
 			Settings.Current.LatestUrl = url;
             RetrieveVideo(url);
+            list.SelectedIndex = -1;
         }
         private void BackKeyPress(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -256,9 +258,8 @@ namespace VimeoViewer
 		    var id = "";
             if (Regex.IsMatch(text, @"http://vimeo.com/(\d+)"))
             {
-                // Replace leaves any text around the match in place; only an exact link turns into
-                // a bare ID.
-                id = Regex.Replace(text, @"http://vimeo.com/(\d+)", "$1");
+                // Only the number after the address is kept; text around it is left out.
+                id = Regex.Match(text, @"http://vimeo.com/(\d+)").Groups[1].Value;
                 FoundIDs.Add(id);
                 ProcessFoundIDs();
                 return;
@@ -391,11 +392,11 @@ namespace VimeoViewer
 			    });
             // After an error the chain stops, so the completion callback never runs and the found
             // list is not shown.
-            videoIDDownloader.Error += message =>
+            videoIDDownloader.Error += message => Dispatcher.BeginInvoke(() =>
             {
                 MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK);
                 Progress.Visibility = Visibility.Collapsed;
-            };
+            });
 		    videoIDDownloader.StartDownloading();
 		}
 

@@ -98,17 +98,26 @@ namespace VimeoViewer
         }
 
         /// <summary>
-        /// Runs on a background callback, and it is not covered by the try/catch above, so
-        /// exceptions here do not reach Error.
+        /// Runs on a background callback; an error status or a missing redirect is reported
+        /// through Error, from that thread.
         /// </summary>
         void FinishWebRequest(IAsyncResult result)
         {
-            var webResponse = webRequest.EndGetResponse(result);
-            var webHeaderCollection = webResponse.Headers;
+            try
+            {
+                using (var webResponse = webRequest.EndGetResponse(result))
+                {
+                    var webHeaderCollection = webResponse.Headers;
 
-            // The stream address is taken from the Location header of the redirect.
-            var urlResponse = new Uri(webHeaderCollection["Location"], UriKind.Absolute);
-            InvokeSuccess(urlResponse);
+                    // The stream address is taken from the Location header of the redirect.
+                    var urlResponse = new Uri(webHeaderCollection["Location"], UriKind.Absolute);
+                    InvokeSuccess(urlResponse);
+                }
+            }
+            catch (Exception ex)
+            {
+                InvokeError(ex.Message);
+            }
         }
     }
 }

@@ -137,6 +137,8 @@ namespace VimeoViewer.Tests
             LookUp("2002");
             Expect("Dunes");
             Assert.Equal(new[] { "- image 133x100 | Dunes | 00:01:15" }, Listed);
+            LookUp("http://vimeo.com/2003/");
+            Expect("Forest");
         }
 
         [Fact]
@@ -152,13 +154,23 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job5_ClipTheSiteDoesNotKnowCannotBeRetrieved()
+        public void Job5_ClipWithoutThumbnailPlaysAndAClipTheSiteDoesNotKnowOrRefusesCannotBeRetrieved()
         {
-            new KnownVideoCollection("recentVideos.csv").InsertUnique(new KnownVideo { VideoID = "9999", ImageUri = "/9999.jpg", Caption = "Gone" });
-            Start();
-            Do("pivot recent", "pick Recent 0");
+            var recent = new KnownVideoCollection("recentVideos.csv");
+            recent.InsertUnique(new KnownVideo { VideoID = "9999", ImageUri = "/9999.jpg", Caption = "Gone" });
+            recent.InsertUnique(new KnownVideo { VideoID = "1005", ImageUri = "/1005.jpg", Caption = "Private Clip" });
+            Start(paid: true);
+            LookUp("http://films.example/lost.html");
+            Expect("Lost Thumbnail");
+            Do("pick FoundVideosList 0");
+            Expect("Media player: http://vimeo.com/media/lost.mp4");
+            Assert.DoesNotContain("image 0 bytes", Out);
+
+            Do("pivot recent", "pick Recent 1");
             Expect("MessageBox: Could not retrieve video");
-            Assert.DoesNotContain("Media player", Out);
+            Do("pick Recent 2");
+            Expect("MessageBox: Could not retrieve video");
+            Assert.Equal(1, Count("Media player"));
         }
 
         [Fact]
@@ -264,15 +276,13 @@ namespace VimeoViewer.Tests
         [Fact]
         public void Job12_UncaughtExceptionOffersErrorReport()
         {
-            Start("", true, "ok");
-            LookUp("http://films.example/lost.html");
+            Start("?id=1001", true, "ok");
             Expect("The app has ended.");
             Assert.Contains("MessageBox: Send error report?", Out);
-            Assert.Contains("Email: to=feedback@developer.example; subject=Error in Vimeo Viewer; body=System.Reflection.TargetInvocationException", Out);
+            Assert.Contains("Email: to=feedback@developer.example; subject=Error in Vimeo Viewer; body=System.Collections.Generic.KeyNotFoundException", Out);
 
-            Start("", true, "cancel");
-            LookUp("http://films.example/lost.html");
-            Assert.True(phone.RunUntil(() => Count("The app has ended.") == 2));
+            Start("?id=1001", true, "cancel");
+            Assert.Equal(2, Count("The app has ended."));
             Assert.Equal(1, Count("Email:"));
         }
     }

@@ -37,8 +37,15 @@ namespace VimeoViewer.Service
         private static void DownloadThumbnail(VideoInfo video, Action onSuccess)
         {
             var wc = new WebClient();
-            // e.Result throws if the download failed, and then onSuccess is never called.
-            wc.OpenReadCompleted += (sender, e) => { SaveThumbnail(e.Result, video); onSuccess.Invoke(); };
+            // A failed download saves no thumbnail, and onSuccess is called all the same.
+            wc.OpenReadCompleted += (sender, e) =>
+            {
+                if (e.Error == null)
+                {
+                    using (var contents = e.Result) SaveThumbnail(contents, video);
+                }
+                onSuccess.Invoke();
+            };
             wc.OpenReadAsync(video.Thumbnail);
         }
 

@@ -14,12 +14,11 @@ namespace VimeoViewer.Service
     public class VimeoService
     {
         /// <summary>
-        /// The saveToHub argument is not consulted; the history entry is always written before
-        /// launching.
+        /// When saveToHub is set, the history entry is written before launching.
         /// </summary>
         public static void PlayVideo(PerformanceProgressBar progress, VideoInfo video, bool saveToHub)
         {
-            SaveToHub(video);
+            if (saveToHub) SaveToHub(video);
 
             var mediaLauncher = new MediaPlayerLauncher();
             mediaLauncher.Media = video.Media;
@@ -40,8 +39,8 @@ namespace VimeoViewer.Service
         }
 
         /// <summary>
-        /// Writes the clip to the phone's media history, using the square thumbnail if it has been
-        /// saved.
+        /// Writes the clip to the phone's media history with its square thumbnail; a clip whose
+        /// square thumbnail was never saved is not written.
         /// </summary>
         private static void SaveToHub(VideoInfo video)
         {
@@ -52,8 +51,7 @@ namespace VimeoViewer.Service
             var thumbnail = new BitmapImage();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                // If the file is missing the bitmap stays empty and the JPEG below is written from
-                // it at its zero size.
+                // If the file is missing the bitmap stays empty.
                 if (store.FileExists(path))
                 {
                     using (var stream = store.OpenFile(path, FileMode.Open, FileAccess.Read))
@@ -62,7 +60,8 @@ namespace VimeoViewer.Service
                     }
                 }
             }
-            
+            if (thumbnail.PixelWidth == 0) return;
+
             // The stream starts with MaxImageSize capacity as a sizing hint; the quality of 40
             // keeps the encoded image small.
             var thumbnailStream = new MemoryStream(MediaHistoryItem.MaxImageSize);

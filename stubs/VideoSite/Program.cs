@@ -1,7 +1,7 @@
 // Stand-in for the video site and the other web pages that the app reaches: a small working web site that the app
 // reaches through the http proxy setting (http_proxy=http://127.0.0.1:PORT), so no address in the app changes.
 // It answers from its data folder (--data DIR, default data/ beside it): clips.txt, one clip a line, tab-separated
-// (id, duration in seconds, media file name, thumbnail colour or - for a lost thumbnail, caption), and pages/HOST/PATH.
+// (id, duration in seconds, media file name or - for a clip whose play is refused, thumbnail colour or - for a lost thumbnail, caption), and pages/HOST/PATH.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -42,7 +42,7 @@ public static class VideoSite
             }
             else if (Clip(context, @"^/moogaloop/play/clip:(\d+)/(\w+)/(\d+)/$", out var play) is string[] played)
             {
-                if (play.Groups[2].Value == Sign(played[0], play.Groups[3].Value) && long.Parse(play.Groups[3].Value) > DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                if (played[2] != "-" && play.Groups[2].Value == Sign(played[0], play.Groups[3].Value) && long.Parse(play.Groups[3].Value) > DateTimeOffset.UtcNow.ToUnixTimeSeconds())
                     response.Redirect("http://vimeo.com/media/" + played[2]);
                 else
                     response.StatusCode = 403;
