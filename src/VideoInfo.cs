@@ -33,7 +33,7 @@ namespace VimeoViewer
         /// clips with the same ID share files.
         /// </summary>
         public string PathToThumbnail { get { return "/" + VideoID + ".jpg"; } }
-        public string FilenameThumbnail { get { return "/" + VideoID + ".hub.jpg"; } }
-        public string[] RequiredThumbnails { get { return new[] { PathToThumbnail, FilenameThumbnail }; } }
+        public string PathToHubThumbnail { get { return "/" + VideoID + ".hub.jpg"; } }
+        public string[] RequiredThumbnails { get { return new[] { PathToThumbnail, PathToHubThumbnail }; } }
     }
 }

@@ -64,7 +64,7 @@ namespace VimeoViewer.Service
                     bitmap.SaveJpeg(fileStream, 133, 100, 0, 85);
                 }
 
-                using (var mediaFileStream = file.CreateFile(video.FilenameThumbnail))
+                using (var mediaFileStream = file.CreateFile(video.PathToHubThumbnail))
                 {
                     bitmap.SaveJpeg(mediaFileStream, 173, 173, 0, 85);
                 }

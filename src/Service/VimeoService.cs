@@ -46,7 +46,7 @@ namespace VimeoViewer.Service
         {
             var mediaHistoryItem = new MediaHistoryItem();
 
-            var path = video.FilenameThumbnail;
+            var path = video.PathToHubThumbnail;
 
             var thumbnail = new BitmapImage();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
