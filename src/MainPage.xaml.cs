@@ -255,20 +255,17 @@ namespace VimeoViewer
             FoundIDs = new List<string>();
 
 			// 2. try to parse video ID
-		    var id = "";
             if (Regex.IsMatch(text, @"http://vimeo.com/(\d+)"))
             {
                 // Only the number after the address is kept; text around it is left out.
-                id = Regex.Match(text, @"http://vimeo.com/(\d+)").Groups[1].Value;
-                FoundIDs.Add(id);
+                FoundIDs.Add(Regex.Match(text, @"http://vimeo.com/(\d+)").Groups[1].Value);
                 ProcessFoundIDs();
                 return;
             }
             // A bare number, such as "123456", is taken as a video ID.
             if (Regex.IsMatch(text, @"^\d+$"))
             {
-				id = text;
-				FoundIDs.Add(id);
+				FoundIDs.Add(text);
 				ProcessFoundIDs();
 				return;
 			}
@@ -320,8 +317,7 @@ namespace VimeoViewer
 
 		private static void FindVideosOnThePage(string html, Regex regex, List<string> foundIDs)
 		{
-			var foundEmbedMatches = regex.Matches(html);
-            foreach (Match m in foundEmbedMatches)
+            foreach (Match m in regex.Matches(html))
             {
                 var foundID = m.Groups[1].Value;
                 if (!foundIDs.Contains(foundID))

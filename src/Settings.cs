@@ -13,8 +13,7 @@ namespace VimeoViewer
         {
             get
             {
-                var filename = RetrieveSetting(PanoramaFilenameKey, "");
-                return filename;
+                return RetrieveSetting(PanoramaFilenameKey, "");
             }
             // Unlike LatestUrl, this setter does not call Save, so the value is persisted only
             // when the settings are next saved elsewhere.
@@ -26,8 +25,7 @@ namespace VimeoViewer
             get
             {
                 // Without a stored value, the site's home address is returned.
-                var url = RetrieveSetting(LatestUrlKey, "http://vimeo.com/");
-                return url;
+                return RetrieveSetting(LatestUrlKey, "http://vimeo.com/");
             }
             set
             {

@@ -46,7 +46,7 @@ namespace VimeoViewer
         public void StartDownloading()
         {
             var wc = new WebClient();
-            wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(DownloadMoogalContent);
+            wc.DownloadStringCompleted += DownloadMoogalContent;
             var requestUri = new Uri(@"http://vimeo.com/moogaloop/load/clip:" + VideoID);
             wc.DownloadStringAsync(requestUri);
         }

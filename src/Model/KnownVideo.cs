@@ -53,7 +53,7 @@ namespace VimeoViewer.Model
                 Caption = video.Caption,
                 Duration = video.Duration,
                 VideoID = video.VideoID,
-                ImageUri  = "/" + video.VideoID + ".jpg"
+                ImageUri = video.PathToThumbnail
             };
         }
 

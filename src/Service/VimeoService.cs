@@ -71,9 +71,8 @@ namespace VimeoViewer.Service
             // just written.
             thumbnailStream.Seek(0, SeekOrigin.Begin);
 
-            var parameters = "";
             mediaHistoryItem.ImageStream = thumbnailStream;
-            mediaHistoryItem.Source = parameters;
+            mediaHistoryItem.Source = "";
             mediaHistoryItem.Title = video.Caption;
             // The video ID goes into the player context so the app can identify the clip when it
             // is reopened from the history.
