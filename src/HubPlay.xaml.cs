@@ -27,8 +27,8 @@ namespace VimeoViewer
 
         private void TryToPlayVideo(string videoID)
         {
-            var t = new VideoDownloader(videoID);
-            t.Success += video =>
+            var downloader = new VideoDownloader(videoID);
+            downloader.Success += video =>
             {
                 Dispatcher.BeginInvoke(() =>
                                            {
@@ -44,12 +44,12 @@ namespace VimeoViewer
                 NavigationService.GoBack();
             });
             };
-            t.Error += message => Dispatcher.BeginInvoke(() =>
+            downloader.Error += message => Dispatcher.BeginInvoke(() =>
             {
                 MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK);
                 NavigationService.GoBack();
             });
-            t.StartDownloading();
+            downloader.StartDownloading();
         }
     }
 }

@@ -137,8 +137,8 @@ namespace VimeoViewer
             progress.Show();
 			var knownVideo = listBoxItem.DataContext as KnownVideo;
 
-			var t = new VideoDownloader(knownVideo.VideoID);
-            t.Success += video =>
+			var downloader = new VideoDownloader(knownVideo.VideoID);
+            downloader.Success += video =>
                              {
                                  // Downloader callbacks may arrive off the UI thread; storage and
                                  // playback must run on the dispatcher.
@@ -148,8 +148,8 @@ namespace VimeoViewer
                                                                 Service.VimeoService.PlayVideo(progress, video, true);
                                                             });
                              };
-            t.Error += message => Dispatcher.BeginInvoke(() => MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK));
-			t.StartDownloading();
+            downloader.Error += message => Dispatcher.BeginInvoke(() => MessageBox.Show(message, "Could not retrieve video", MessageBoxButton.OK));
+			downloader.StartDownloading();
 			list.SelectedIndex = -1;
 		}
 
@@ -192,10 +192,10 @@ namespace VimeoViewer
         {
             // The menu item's DataContext is the bound data item; null means no container was
             // generated for it, and the share is skipped.
-            var knownVideo = FoundVideosList.ItemContainerGenerator.ContainerFromItem(((MenuItem) sender).DataContext) as ListBoxItem;
-            if (knownVideo == null) return;
+            var listBoxItem = FoundVideosList.ItemContainerGenerator.ContainerFromItem(((MenuItem) sender).DataContext) as ListBoxItem;
+            if (listBoxItem == null) return;
 
-            LaunchShareTask(knownVideo);
+            LaunchShareTask(listBoxItem);
         }
 
         private void LaunchShareTask(ListBoxItem selectedListBoxItem)
@@ -211,10 +211,10 @@ namespace VimeoViewer
 
         private void ShareViaEmailRecent_Click(object sender, RoutedEventArgs e)
         {
-            var knownVideo = Recent.ItemContainerGenerator.ContainerFromItem(((MenuItem)sender).DataContext) as ListBoxItem;
-            if (knownVideo == null) return;
+            var listBoxItem = Recent.ItemContainerGenerator.ContainerFromItem(((MenuItem)sender).DataContext) as ListBoxItem;
+            if (listBoxItem == null) return;
 
-            LaunchShareTask(knownVideo);
+            LaunchShareTask(listBoxItem);
         }
 
         #region views
