@@ -16,7 +16,7 @@ using Xunit;
 namespace VimeoViewer.Tests
 {
     /// <summary>
-    /// Each job of design.md through App, its frame and pages as example/ starts them, against the site stand-in
+    /// Each job of the app, run through App, its frame and pages as example/ starts them, against the site stand-in
     /// started here and reached through the proxy setting. Each test starts with an empty isolated store.
     /// </summary>
     public class JobTests : IDisposable
@@ -79,7 +79,7 @@ namespace VimeoViewer.Tests
         private int Count(string text) => Out.Split(text).Length - 1;
 
         [Fact]
-        public void Job1_StartShowsLastAddressAndTrialIntro()
+        public void StartShowsLastAddressAndTrialIntro()
         {
             Start();
             Assert.IsType<MainPage>(phone.App.RootFrame.Content);
@@ -88,7 +88,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job2And5_HomePageClipIsFoundFetchedAndPlayed()
+        public void HomePageClipIsFoundFetchedAndPlayed()
         {
             Start();
             Do("key EnteredUrl Enter");
@@ -110,7 +110,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job2_LookupFindsEachPatternOnceAndTellsEachOutcome()
+        public void LookupFindsEachPatternOnceAndTellsEachOutcome()
         {
             Start(paid: true);
             LookUp("http://films.example/");
@@ -128,7 +128,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job3_VideoLinkOrClipNumberListsThatClip()
+        public void VideoLinkOrClipNumberListsThatClip()
         {
             Start(paid: true);
             LookUp("http://vimeo.com/2001");
@@ -142,7 +142,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job4_TrialAsksToPurchaseForAnyOtherAddress()
+        public void TrialAsksToPurchaseForAnyOtherAddress()
         {
             Start("", false, "cancel", "ok");
             LookUp("http://films.example/");
@@ -154,7 +154,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job5_ClipWithoutThumbnailPlaysAndAClipTheSiteDoesNotKnowOrRefusesCannotBeRetrieved()
+        public void ClipWithoutThumbnailPlaysAndAClipTheSiteDoesNotKnowOrRefusesCannotBeRetrieved()
         {
             var recent = new KnownVideoCollection("recentVideos.csv");
             recent.InsertUnique(new KnownVideo { VideoID = "9999", ImageUri = "/9999.jpg", Caption = "Gone" });
@@ -174,7 +174,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job6_RecentVideosAreKeptAcrossRunsAndPlayed()
+        public void RecentVideosAreKeptAcrossRunsAndPlayed()
         {
             Start();
             Do("key EnteredUrl Enter");
@@ -191,7 +191,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job7_RecentAddressIsRememberedAndLookedUpAgain()
+        public void RecentAddressIsRememberedAndLookedUpAgain()
         {
             Start(paid: true);
             LookUp("http://films.example/");
@@ -208,7 +208,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job8_FoundOrRecentClipIsSharedByEmail()
+        public void FoundOrRecentClipIsSharedByEmail()
         {
             Start();
             Do("key EnteredUrl Enter");
@@ -222,7 +222,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job9_FeedbackRatingAndPurchase()
+        public void FeedbackRatingAndPurchase()
         {
             Start();
             Do("tap purchase full version");
@@ -233,7 +233,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job10_BackKeyReturnsToIntroOnlyFromFoundListOfFullVersion()
+        public void BackKeyReturnsToIntroOnlyFromFoundListOfFullVersion()
         {
             Start(paid: true);
             LookUp("2001");
@@ -251,7 +251,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job11_StartedFromMediaHistoryHubPlayPlaysOrGoesBack()
+        public void StartedFromMediaHistoryHubPlayPlaysOrGoesBack()
         {
             Start();
             Do("key EnteredUrl Enter");
@@ -274,7 +274,7 @@ namespace VimeoViewer.Tests
         }
 
         [Fact]
-        public void Job12_UncaughtExceptionOffersErrorReport()
+        public void UncaughtExceptionOffersErrorReport()
         {
             Start("?id=1001", true, "ok");
             Expect("The app has ended.");
